@@ -1,0 +1,15 @@
+namespace iCiscoTelepresenceDevices
+{
+    using CiscoTelepresencePlugin;
+
+    /// <summary>
+    /// Reuses the 9.1 HTTP device with its final flag set to false; port 23 is only the default.
+    /// </summary>
+    class CiscoHttp7 : CiscoHttp9_1
+    {
+        public CiscoHttp7(string hostname, string username, string password, int port = 23)
+            : base( hostname, username, password, port, false)
+        {
+        }
+    }
+}
