@@ -10,7 +10,7 @@ namespace CiscoTelepresencePlugin
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 	[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-	public class CTPStrings
+	public partial class CTPStrings
 	{
 
 		/// <summary>

@@ -6,6 +6,7 @@ using System.IO;
 using System.ComponentModel;
 using System.Timers;
 using Intel.CFC.Plugin;
+using IntelUtils;
 using System.Diagnostics;
 using System.Net.Http;
 
@@ -310,7 +311,7 @@ namespace CiscoTelepresencePlugin
             string hub_text = string.Empty;
 
             int active_count = 0;
-            foreach (var mtg in meetingList)
+            foreach (CTPMeetings.Meeting mtg in meetingList)
             {
                 Guid id = MeetingsButtons.Instance.GetGuidByMeetingId(mtg.Id);
                 if (id == Guid.Empty)

@@ -49,12 +49,12 @@ namespace CiscoTelepresencePlugin
                 {
                     // Switches output to XML first; the Read discards the echo so it does not end
                     // up in the meeting data.
-                    telnetClient.Send(outputModeXML);
+                    telnetClient.Send(SET_XML_OUT);
                     telnetClient.Read();
-                    telnetClient.Send(LIST_MEETINGS_COMMAND);
+                    telnetClient.Send(GET_BOOKINGS);
                     // Reads until the closing tag appears or RETRIES reads have passed; the result
                     // may be partial.
-                    inputXml = telnetClient.getTextToPrompt("</XmlDoc", RETRIES);
+                    inputXml = telnetClient.getTextToPrompt("</XmlDoc", 20);
                  
                     // Drops everything before the first <XmlDoc so the text parses as a document.
                     inputXml = Regex.Replace(inputXml, @"^(.*\n)*<XmlDoc", "<XmlDoc", RegexOptions.Multiline); //remove prompt cli garbage before xml

@@ -1,4 +1,3 @@
-using CFCPlugin;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using CTPMeetings;
+using static CiscoTelepresencePlugin.CTPMeetings;
 using System;
 using System.Collections.Generic;
 
