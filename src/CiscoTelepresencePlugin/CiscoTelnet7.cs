@@ -62,6 +62,9 @@ namespace CiscoTelepresencePlugin
                     try
                     {
                         LogMsg("TelnetClient is not connected, attempting to connect and log in...");
+                        telnetClient = new TelnetClient(_settings["hostname"], Convert.ToInt32(_settings["port"]), 100);
+                        telnetClient.Debug = this.VerboseDebug;
+                        telnetClient.Login(_settings["username"], _settings["password"], 300);
                     }
                     catch (Exception ex)
                     {
