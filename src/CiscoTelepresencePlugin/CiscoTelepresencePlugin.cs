@@ -116,6 +116,9 @@ namespace CiscoTelepresencePlugin
                     ConsoleManager.Show();
                 }
 
+                if (settings.Name != string.Empty)
+                    PluginDetails.Name = settings.Name;
+
                 Log("CTPPLUGIN:  Settings:\r\n" +
                     "\tProtocol: " + settings.Protocol);
 
@@ -319,13 +322,16 @@ namespace CiscoTelepresencePlugin
                     id = Guid.NewGuid();
                     MeetingsButtons.Instance.Add(id, mtg);
                 }
+                else
+                    MeetingsButtons.Instance.Meetings[id].Order = mtg.Order;
                 foundMeetings.Add(id);
 
                 if (mtg.isJoinable)
                 {
                     // With several joinable meetings, the hub text ends up as the title of the
                     // last one in the list; with none it becomes empty.
-                    hub_text = mtg.Title;
+                    if (settings.ShowMeetingOnHub)
+                        hub_text = mtg.Title;
                     active_count++;
                 }
             }

@@ -167,11 +167,11 @@ namespace CiscoTelepresencePlugin
 
             if (salt != null) crypto = new EncryptionHelper(salt.GetEntropy());
 
-            // Defaults before any file values are applied. Username is not set here and stays
-            // null.
+            // Defaults before any file values are applied.
             Debug = false;
             Protocol = String.Empty;
             Hostname = String.Empty;
+            Username = String.Empty;
             Password = String.Empty;
             Port = String.Empty;
             Encrypt = false;

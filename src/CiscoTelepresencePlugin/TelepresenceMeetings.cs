@@ -100,6 +100,7 @@ namespace CiscoTelepresencePlugin
                 // Bookings with any other status are skipped and never reach the list.
                 if (cb.BookingStatus == "OK")
                 {
+                    m.Order = i;
                     m.Id = cb.Id;
                     m.Title = cb.Title;
                     m.StartTime = cb.Time.StartTime;

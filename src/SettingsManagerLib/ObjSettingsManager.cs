@@ -131,11 +131,12 @@ namespace SettingsManagerLib
                 // GetDirectoryName of a bare file name is empty, and setting Path to it throws;
                 // the catch then leaves the file unwatched.
                 watcher.Path = Path.GetDirectoryName(_configString);
-                /* Watch for changes in LastAccess and LastWrite times, and
-                   the renaming of files or directories. */
+                /* Watch for changes in LastWrite times, and
+                   the renaming of files or directories. Not LastAccess: under Mono every read
+                   raises it, so the reread in Watcher_Changed would loop without end. */
                 watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName
                    | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite
-                   | NotifyFilters.LastAccess | NotifyFilters.CreationTime | NotifyFilters.Security;
+                   | NotifyFilters.CreationTime | NotifyFilters.Security;
 
                 // Only watch the settings file.
                 watcher.Filter = Path.GetFileName(_configString);
@@ -150,12 +151,20 @@ namespace SettingsManagerLib
         }
 
         /// <summary>
-        /// Our own Write also changes the file and fires this, causing a reread after every save; a
-        /// single edit can also raise several events.
+        /// Our own Write also changes the file and fires this; the text it wrote is not read again,
+        /// since copying it back could undo values set after it. A single edit can also raise
+        /// several events.
         /// </summary>
         void Watcher_Changed(object sender, FileSystemEventArgs e)
         {
-            Read();
+            lock (store)
+            {
+                string text = null;
+                try { text = File.ReadAllText(_configString); }
+                catch { }
+                if (text != _written)
+                    Read();
+            }
         }
 
         #region Private Variables
@@ -201,10 +210,17 @@ namespace SettingsManagerLib
         {
             try
             {
-                store.WriteSettings(_configString, obj, _settingsType);
+                lock (store)
+                {
+                    store.WriteSettings(_configString, obj, _settingsType);
+                    _written = File.ReadAllText(_configString);
+                }
             }
             catch { }
         }
+
+        // The text of the last Write, which Watcher_Changed does not read again.
+        private string _written;
 
         private object Read()
         {
