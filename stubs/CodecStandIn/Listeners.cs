@@ -128,6 +128,7 @@ namespace CodecStandIn
                 else
                     write(xml ? "<XmlDoc resultId=\"\"><Result status=\"Error\"/></XmlDoc>\r\n" : "ERROR\r\n");
             }
+            _codec.Log("telnet: " + user + " logged out");
         }
 
         static string XmlDoc(XElement content)

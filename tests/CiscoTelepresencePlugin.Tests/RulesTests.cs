@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using Xunit;
+
+namespace CiscoTelepresencePlugin.Tests
+{
+    /// <summary>
+    /// The rules under the meetings and HTTPS jobs that need no codec.
+    /// </summary>
+    public class RulesTests
+    {
+        static string Booking(string id, string status, DateTime start, DateTime end)
+        {
+            return "<Booking><Id>" + id + "</Id><Title>" + id + "</Title><BookingStatus>" + status + "</BookingStatus><Time><StartTime>"
+                + start.ToString("yyyy-MM-ddTHH:mm:ssZ") + "</StartTime><StartTimeBuffer>300</StartTimeBuffer><EndTime>" + end.ToString("yyyy-MM-ddTHH:mm:ssZ")
+                + "</EndTime></Time><DialInfo><Calls><Call><Number>" + id + "</Number></Call></Calls></DialInfo></Booking>";
+        }
+
+        [Fact]
+        public void MeetingsDropEndedAndNotOkBookingsAndFollowStartTime()
+        {
+            DateTime now = DateTime.UtcNow;
+            var meetings = new CTPMeetings("<XmlDoc><Bookings>" + Booking("later", "OK", now.AddHours(2), now.AddHours(3)) + Booking("ended", "OK", now.AddHours(-2), now.AddMinutes(-1))
+                + Booking("now", "OK", now.AddMinutes(-5), now.AddMinutes(30)) + Booking("declined", "Declined", now.AddMinutes(1), now.AddMinutes(30)) + "</Bookings></XmlDoc>").Meetings;
+            Assert.Equal(new[] { "now", "later" }, meetings.Select(m => m.Id));
+            Assert.True(meetings[0].Order < meetings[1].Order);
+            Assert.Equal("now", meetings[0].DialInfo);
+        }
+
+        [Fact]
+        public void MeetingIsJoinableFromItsStartBufferUntilItEndsWhenThereIsANumber()
+        {
+            DateTime now = DateTime.Now;
+            Func<double, double, string, bool> joinable = (start, end, number) =>
+                new CTPMeetings.Meeting { StartTime = now.AddMinutes(start), EndTime = now.AddMinutes(end), StartTimeBuffer = 300, DialInfo = number }.isJoinable;
+            Assert.True(joinable(4, 30, "1"));
+            Assert.False(joinable(6, 30, "1"));
+            Assert.True(joinable(-20, 10, "1"));
+            Assert.False(joinable(-20, -10, "1"));
+            Assert.False(joinable(-1, 30, null));
+        }
+
+        [Fact]
+        public void SelfSignedCertificateIsAcceptedOnlyForTheConfiguredHost()
+        {
+            var certificate = new X509Certificate2(Path.Combine(CodecFixture.StandInFolder, "localhost.pem"));
+            var chain = new X509Chain();
+            chain.Build(certificate);
+            var validation = new CertificateValidation("codec.example");
+            Assert.True(validation.CertValidationHandler(WebRequest.Create("https://codec.example/"), certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.False(validation.CertValidationHandler(WebRequest.Create("https://other.example/"), certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.False(validation.CertValidationHandler(WebRequest.Create("https://codec.example/"), certificate, chain, SslPolicyErrors.RemoteCertificateNameMismatch));
+        }
+    }
+}
