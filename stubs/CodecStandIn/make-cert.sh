@@ -9,4 +9,7 @@ if [ ! -f localhost.pfx ]; then
     openssl pkcs12 -export -in localhost.pem -inkey localhost.key -out localhost.pfx -passout pass: \
         -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
 fi
+# Twice: when the store holds another certificate for localhost, cert-sync writes the new one and
+# then deletes the old one's file, which has the same name; the second run puts the new one back.
+cert-sync --user localhost.pem >/dev/null
 cert-sync --user localhost.pem >/dev/null
