@@ -33,8 +33,8 @@ namespace CiscoTelepresencePlugin
         }
 
         /// <summary>
-        /// Creates a separate object with the same settings; it still shares the static HTTP
-        /// client.
+        /// Creates a separate object with the same settings and its own HTTP client, so that
+        /// disconnecting the clone leaves this one's requests alone.
         /// </summary>
         public ICiscoTelepresenceDevice Clone() 
         {
@@ -42,10 +42,9 @@ namespace CiscoTelepresencePlugin
         }
 
         /// <summary>
-        /// Static, so every instance, including clones, shares one client, and the most recent
-        /// InitializeClient call from any instance sets its credentials and host validation.
+        /// Each instance, clones included, has its own client, which InitializeClient replaces.
         /// </summary>
-        private static HttpClient _client;
+        private HttpClient _client;
 
         // Cisco specific http stuff
         string _hostname;
@@ -205,8 +204,7 @@ namespace CiscoTelepresencePlugin
         {
             try
             {
-                // Disposes the shared static client, which other live instances may still be
-                // using.
+                // Disposes this instance's client.
                 _client.Dispose();
             }
             catch (Exception e)
@@ -444,7 +442,7 @@ namespace CiscoTelepresencePlugin
         // Check device ready.
         public bool Ready
         {
-            // Every read of Ready builds a new HttpClient and replaces the shared static one, so
+            // Every read of Ready builds a new HttpClient and replaces this instance's one, so
             // each command gets a fresh client; true means only that construction did not throw,
             // not that the device answered.
             get
@@ -499,7 +497,7 @@ namespace CiscoTelepresencePlugin
 
         public void Disconnect()
         {
-            // Cancels and disposes the shared client; later commands still work because each one
+            // Cancels and disposes this instance's client; later commands still work because each one
             // reinitializes through Ready.
             _client.CancelPendingRequests();
             _client.Dispose();

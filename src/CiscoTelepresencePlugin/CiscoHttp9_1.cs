@@ -13,10 +13,10 @@ namespace CiscoTelepresencePlugin
 	public class CiscoHttp9_1 : ICiscoTelepresenceDevice
 	{
 		/// <summary>
-		/// The client is static, so every instance shares it. Each InitializeClient call replaces
-		/// it for all instances, including their auth header and cookie.
+		/// Each instance, clones included, has its own client. Each InitializeClient call replaces
+		/// it, including its auth header and cookie.
 		/// </summary>
-		private static HttpClient _client;
+		private HttpClient _client;
 		private string _hostname;
 		private string _username;
 		private string _password;
@@ -113,8 +113,7 @@ namespace CiscoTelepresencePlugin
 		#region Private Methods
 
 		/// <summary>
-		/// Because the client is static, the finalizer of any instance disposes the client the
-		/// other instances are still using. Errors are ignored because a finalizer must not throw.
+		/// Disposes this instance's client. Errors are ignored because a finalizer must not throw.
 		/// </summary>
 		~CiscoHttp9_1()
 		{
@@ -361,7 +360,7 @@ namespace CiscoTelepresencePlugin
 
 		private void InCallForceCheck()
 		{
-			// Ready rebuilds the shared client before polling.
+			// Ready rebuilds the client before polling.
 			if (!this.Ready)
 			{
 				LogMsg(LOGMSG + "DialNumber command couldn't start because HTTP Client is not ready.");

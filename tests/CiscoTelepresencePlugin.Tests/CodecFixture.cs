@@ -27,10 +27,6 @@ namespace CiscoTelepresencePlugin.Tests
 
         public CodecFixture(int firmware, string password = "secret", params string[] presets)
         {
-            // The HTTP drivers share one client, which the finalizer of any driver disposes: let the
-            // earlier tests' drivers go first.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             File.Copy(Path.Combine(StandInFolder, "bookings.txt"), BookingsFile, true);
             Codec = new Codec(firmware, "admin", password, BookingsFile, presets.Length > 0 ? presets : new[] { "Door", "Table", "Whiteboard", "Window", "Ceiling" }, Output);
             Restart();
