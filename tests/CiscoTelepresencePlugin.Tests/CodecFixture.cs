@@ -63,12 +63,12 @@ namespace CiscoTelepresencePlugin.Tests
         }
 
         /// <summary>
-        /// Waits up to five seconds for what an asynchronous command (the HTTP drivers post in the
-        /// background) does on the codec.
+        /// Waits up to ten seconds for what happens in the background: the HTTP drivers post
+        /// asynchronously, a telnet command's reply is not always read, and polls run on a timer.
         /// </summary>
         public static void WaitFor(Func<bool> condition, string what)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 200 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition(), "timed out waiting for " + what);
         }
