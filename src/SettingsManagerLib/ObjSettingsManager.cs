@@ -143,6 +143,7 @@ namespace SettingsManagerLib
 
                 // Add event handlers.
                 watcher.Changed += Watcher_Changed;
+                watcher.Renamed += Watcher_Changed;
 
                 // Begin watching.
                 watcher.EnableRaisingEvents = true;

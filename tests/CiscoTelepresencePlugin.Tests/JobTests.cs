@@ -322,7 +322,10 @@ namespace CiscoTelepresencePlugin.Tests
                     CodecFixture.WaitFor(() => codec.Codec.Volume == 55, "the volume up");
                     Assert.Equal(0, lines("VolumeUp command called"));
 
-                    PluginRun.WriteSettings(folder, codec, "Debug=true");
+                    // Saved the way many editors save: a new file renamed over the old one.
+                    string settings = Path.Combine(folder, "CiscoTelepresencePluginSettings.xml"), edited = Path.Combine(folder, "edited.tmp");
+                    File.WriteAllText(edited, File.ReadAllText(settings).Replace("<Debug>false</Debug>", "<Debug>true</Debug>"));
+                    File.Replace(edited, settings, null);
                     CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 2, "the plugin to read Debug=true");
                     hub.StandardInput.WriteLine("press ann 15");
                     CodecFixture.WaitFor(() => lines("VolumeDown command called") == 1, "the console log again");
