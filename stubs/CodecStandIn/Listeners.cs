@@ -90,6 +90,8 @@ namespace CodecStandIn
             string user = reader.ReadLine();
             write("Password: ");
             string password = reader.ReadLine();
+            if (password == null)
+                return;
             if (user != _codec.Username || password != _codec.Password)
             {
                 _codec.Log("telnet: login refused for " + user);
