@@ -152,7 +152,7 @@ namespace SettingsManagerLib
         }
 
         /// <summary>
-        /// Our own Write also changes the file and fires this; the text it wrote is not read again,
+        /// Our own Write also changes the file and fires this; the text it wrote, or last read here, is not read again,
         /// since copying it back could undo values set after it. A single edit can also raise
         /// several events.
         /// </summary>
@@ -164,7 +164,10 @@ namespace SettingsManagerLib
                 try { text = File.ReadAllText(_configString); }
                 catch { }
                 if (text != _written)
+                {
+                    _written = text;
                     Read();
+                }
             }
         }
 
@@ -220,7 +223,7 @@ namespace SettingsManagerLib
             catch { }
         }
 
-        // The text of the last Write, which Watcher_Changed does not read again.
+        // The text last written or read, which Watcher_Changed does not read again.
         private string _written;
 
         private object Read()

@@ -304,7 +304,15 @@ namespace CiscoTelepresencePlugin.Tests
             using (var codec = new CodecFixture(9))
             {
                 string folder = PluginRun.NewFolder();
-                PluginRun.WriteSettings(folder, codec, "Debug=true");
+                // With Encrypt the plugin writes the file at start, Debug false in it.
+                PluginRun.WriteSettings(folder, codec, "Encrypt=true");
+                string settings = Path.Combine(folder, "CiscoTelepresencePluginSettings.xml"), edited = Path.Combine(folder, "edited.tmp");
+                Action<string, string> setDebug = (from, to) =>
+                {
+                    // Saved the way many editors save: a new file renamed over the old one.
+                    File.WriteAllText(edited, File.ReadAllText(settings).Replace("<Debug>" + from + "</Debug>", "<Debug>" + to + "</Debug>"));
+                    File.Replace(edited, settings, null);
+                };
                 var output = new List<string>();
                 Func<string, int> lines = text => { lock (output) return output.Count(l => l.Contains(text)); };
                 var hub = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HubStandIn.exe") + "\" \"" + Path.Combine(folder, "CiscoTelepresencePlugin.dll") + "\"")
@@ -314,19 +322,22 @@ namespace CiscoTelepresencePlugin.Tests
                 try
                 {
                     hub.StandardInput.WriteLine("connect ann");
-                    CodecFixture.WaitFor(() => lines("CISCO::TELNET:  GetMeetings command called") > 0, "the console log at start");
+                    CodecFixture.WaitFor(() => File.ReadAllText(settings).Contains("<Encrypt>false</Encrypt>"), "the plugin to write the file");
 
-                    PluginRun.WriteSettings(folder, codec, "Debug=false");
-                    CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 1, "the plugin to read Debug=false");
+                    File.WriteAllText(settings, File.ReadAllText(settings).Replace("<Debug>false</Debug>", "<Debug>true</Debug>"));
+                    CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 1, "the plugin to read Debug=true");
                     hub.StandardInput.WriteLine("press ann 11");
-                    CodecFixture.WaitFor(() => codec.Codec.Volume == 55, "the volume up");
-                    Assert.Equal(0, lines("VolumeUp command called"));
+                    CodecFixture.WaitFor(() => lines("VolumeUp command called") == 1, "the console log");
 
-                    // Saved the way many editors save: a new file renamed over the old one.
-                    string settings = Path.Combine(folder, "CiscoTelepresencePluginSettings.xml"), edited = Path.Combine(folder, "edited.tmp");
-                    File.WriteAllText(edited, File.ReadAllText(settings).Replace("<Debug>false</Debug>", "<Debug>true</Debug>"));
-                    File.Replace(edited, settings, null);
-                    CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 2, "the plugin to read Debug=true");
+                    // Back to the text the plugin wrote at start.
+                    setDebug("true", "false");
+                    CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 2, "the plugin to read Debug=false");
+                    hub.StandardInput.WriteLine("press ann 15");
+                    CodecFixture.WaitFor(() => codec.Codec.Volume == 50, "the volume down");
+                    Assert.Equal(0, lines("VolumeDown command called"));
+
+                    setDebug("false", "true");
+                    CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 3, "the plugin to read Debug=true again");
                     hub.StandardInput.WriteLine("press ann 15");
                     CodecFixture.WaitFor(() => lines("VolumeDown command called") == 1, "the console log again");
                 }
