@@ -152,9 +152,9 @@ namespace SettingsManagerLib
         }
 
         /// <summary>
-        /// Our own Write also changes the file and fires this; the text it wrote, or last read here, is not read again,
-        /// since copying it back could undo values set after it. A single edit can also raise
-        /// several events.
+        /// Our own Write also changes the file and fires this; the text it wrote, or last read here,
+        /// is not read again, since copying it back could undo values set after it. A single edit
+        /// can also raise several events.
         /// </summary>
         void Watcher_Changed(object sender, FileSystemEventArgs e)
         {
