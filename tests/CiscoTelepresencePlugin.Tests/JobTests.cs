@@ -322,7 +322,8 @@ namespace CiscoTelepresencePlugin.Tests
                 try
                 {
                     hub.StandardInput.WriteLine("connect ann");
-                    CodecFixture.WaitFor(() => File.ReadAllText(settings).Contains("<Encrypt>false</Encrypt>"), "the plugin to write the file");
+                    // Logged once its writes at start are done.
+                    CodecFixture.WaitFor(() => lines("CTPPLUGIN:  Settings:") == 1, "the plugin to write the file");
 
                     File.WriteAllText(settings, File.ReadAllText(settings).Replace("<Debug>false</Debug>", "<Debug>true</Debug>"));
                     CodecFixture.WaitFor(() => lines("Settings Change:  Debug") == 1, "the plugin to read Debug=true");
