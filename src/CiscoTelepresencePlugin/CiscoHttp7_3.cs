@@ -280,7 +280,7 @@ namespace CiscoTelepresencePlugin
                 request.Method = HttpMethod.Post;
                 request.Content = sc;                
 
-                (await _client.SendAsync(request)).Dispose();
+                (await _client.SendAsync(request)).EnsureSuccessStatusCode().Dispose();
                 request.Dispose();
 
                 // If it was a MoveCamera command, mark PTZ update has freshly happened.
@@ -526,6 +526,14 @@ namespace CiscoTelepresencePlugin
             string location = string.Format("{0}:{1}/putxml", _protocol + _hostname, _port);
             StringContent sc = new StringContent(GET_MEETINGS, Encoding.UTF8, "text/xml");
 
+            // Rebuilds the client, as every other command does, so the meetings can be fetched
+            // after Disconnect.
+            if (!Ready)
+            {
+                System.Console.WriteLine(LOGMSG + "GetMeetings command couldn't start because HTTP Client is not initialized.");
+                return result;
+            }
+
             try
             {
                 HttpRequestMessage request = new HttpRequestMessage();
@@ -559,15 +567,22 @@ namespace CiscoTelepresencePlugin
             {
                 var location = string.Format("{0}:{1}/getxml?location=/Status/Preset", _protocol + _hostname, _port);
 
-                // Send Post request on separate thread and get the response.
-                HttpResponseMessage response = _client.GetAsync(location).Result;
-                string result = response.Content.ReadAsStringAsync().Result;
+                try
+                {
+                    // Send Post request on separate thread and get the response.
+                    HttpResponseMessage response = _client.GetAsync(location).Result;
+                    string result = response.Content.ReadAsStringAsync().Result;
 
-                // Parse Presets
-                _presets = ParsePresetXmlState(result);
-                response.Dispose();
+                    // Parse Presets
+                    _presets = ParsePresetXmlState(result);
+                    response.Dispose();
 
-                System.Console.WriteLine(LOGMSG + "GetPresets command completed.");
+                    System.Console.WriteLine(LOGMSG + "GetPresets command completed.");
+                }
+                catch (Exception e)
+                {
+                    System.Console.WriteLine(LOGMSG + "GetPresets command failed: " + e.Message);
+                }
             }
 
             OnCommandComplete(new CommandEventArgs("GetPresets"));
@@ -597,7 +612,7 @@ namespace CiscoTelepresencePlugin
 
                     // Ignore empty presets.
                     if (preset["Defined"].InnerText != "True")
-                        break;
+                        continue;
                     else
                         _presets.Add(preset["Description"].InnerText);
                 }
@@ -638,9 +653,14 @@ namespace CiscoTelepresencePlugin
             {
                 GetCameraState();
 
-                // camState must hold "Pan", "Tilt" and "Zoom" here; if the fetch or parse failed
-                // on the first call the dictionary is empty and this indexer throws
-                // KeyNotFoundException, which is not caught in this method.
+                // camState holds "Pan", "Tilt" and "Zoom" only after a fetch and parse succeeded;
+                // when they failed the dictionary is empty and the move is skipped.
+                if (camState.Count == 0)
+                {
+                    System.Console.WriteLine(LOGMSG + "Unable to parse camera state");
+                    return;
+                }
+
                 camState["Tilt"] -= PTZ_STEP;
 
                 // Clamp to the lower bound of -65535; for example a tilt of -65520 minus the step
@@ -668,6 +688,12 @@ namespace CiscoTelepresencePlugin
             {
                 GetCameraState();
 
+                if (camState.Count == 0)
+                {
+                    System.Console.WriteLine(LOGMSG + "Unable to parse camera state");
+                    return;
+                }
+
                 camState["Pan"] -= PTZ_STEP;
 
                 // Same lower clamp as tilt, applied to pan.
@@ -693,6 +719,12 @@ namespace CiscoTelepresencePlugin
             else
             {
                 GetCameraState();
+
+                if (camState.Count == 0)
+                {
+                    System.Console.WriteLine(LOGMSG + "Unable to parse camera state");
+                    return;
+                }
 
                 camState["Pan"] += PTZ_STEP;
 
@@ -720,6 +752,12 @@ namespace CiscoTelepresencePlugin
             else
             {
                 GetCameraState();
+
+                if (camState.Count == 0)
+                {
+                    System.Console.WriteLine(LOGMSG + "Unable to parse camera state");
+                    return;
+                }
 
                 camState["Tilt"] += PTZ_STEP;
 

@@ -298,6 +298,8 @@ namespace CiscoTelepresencePlugin
 				// The body is sent as UTF-8 text/xml to /putxml, which all commands share.
 				request.Content = content;
 				HttpResponseMessage response = await _client.SendAsync(request);
+				// An error status, such as refused credentials, is a failure like a lost connection.
+				response.EnsureSuccessStatusCode();
 				response.Dispose();
 				request.Dispose();
 
@@ -500,6 +502,13 @@ namespace CiscoTelepresencePlugin
 			// This stays null when the request fails, and the caller's Replace then throws into
 			// its catch block.
 			string meetingResponse = null;
+			// Rebuilds the client, as every other command does, so the meetings can be fetched
+			// after Disconnect.
+			if (!this.Ready)
+			{
+				LogMsg(LOGMSG + "GetMeetings command couldn't start because HTTP Client is not initialized.");
+				return meetingResponse;
+			}
 			try
 			{
 				var request = new HttpRequestMessage();
@@ -537,11 +546,18 @@ namespace CiscoTelepresencePlugin
 			request.RequestUri = new Uri(url);
 			request.Method = HttpMethod.Post;
 			request.Content = content;
-			///post new presets get command
-			var response = _client.SendAsync(request).Result;
-			presetList = Ciscov9Common.ParsePresetXmlState(response.Content.ReadAsStringAsync().Result);
-			response.Dispose();
-			LogMsg(LOGMSG + "GetPresets command completed.");
+			try
+			{
+				///post new presets get command
+				var response = _client.SendAsync(request).Result;
+				presetList = Ciscov9Common.ParsePresetXmlState(response.Content.ReadAsStringAsync().Result);
+				response.Dispose();
+				LogMsg(LOGMSG + "GetPresets command completed.");
+			}
+			catch (Exception e)
+			{
+				LogMsg(LOGMSG + "GetPresets command failed: " + e.Message);
+			}
 			OnCommandComplete(new CommandEventArgs("GetPresets"));
 			return presetList;
 		}
@@ -659,6 +675,11 @@ namespace CiscoTelepresencePlugin
 				return;
 			}
 			GetCameraState();
+			if (camState.Count == 0)
+			{
+				LogMsg("Unable to parse camera state");
+				return;
+			}
 			// Each press moves 300 units. Pan -9900 becomes -10200 and is then clamped to -10000
 			// below.
 			camState["Pan"] -= 300;
@@ -684,6 +705,11 @@ namespace CiscoTelepresencePlugin
 				return;
 			}
 			GetCameraState();
+			if (camState.Count == 0)
+			{
+				LogMsg("Unable to parse camera state");
+				return;
+			}
 			// Each press moves 300 units. Pan 9900 becomes 10200 and is then clamped to 10000
 			// below.
 			camState["Pan"] += 300;
@@ -709,6 +735,11 @@ namespace CiscoTelepresencePlugin
 				return;
 			}
 			GetCameraState();
+			if (camState.Count == 0)
+			{
+				LogMsg("Unable to parse camera state");
+				return;
+			}
 			// Each press moves 300 units. Tilt 2400 becomes 2700 and is then clamped to 2500
 			// below.
 			camState["Tilt"] += 300;

@@ -60,7 +60,7 @@ namespace CodecStandIn
                 CallNumber == null ? null : new XElement("Call", new XAttribute("item", CallId), new XElement("Status", "Connected"), new XElement("RemoteNumber", CallNumber)),
                 Firmware == 7 ? camera : new XElement("Cameras", camera),
                 new XElement("Conference", new XElement("Presentation", new XElement("Mode", Presenting ? "Sending" : "Off"))),
-                Firmware == 7 ? _presets.Select((name, i) => new XElement("Preset", new XAttribute("item", i + 1), new XElement("Defined", "True"), new XElement("Description", name))) : null,
+                Firmware == 7 ? _presets.Select((name, i) => new XElement("Preset", new XAttribute("item", i + 1), new XElement("Defined", name == "" ? "False" : "True"), new XElement("Description", name))) : null,
                 new XElement("SystemUnit", new XElement("State", new XElement("NumberOfActiveCalls", CallNumber == null ? 0 : 1), new XElement("NumberOfInProgressCalls", 0))));
         }
 
@@ -143,7 +143,7 @@ namespace CodecStandIn
                         Log("state: preset " + LastPreset + " activated");
                         break;
                     case "camera preset list":
-                        result.Add(_presets.Select((name, i) => new XElement("Preset", new XAttribute("item", i + 1),
+                        result.Add(_presets.Select((name, i) => name == "" ? null : new XElement("Preset", new XAttribute("item", i + 1),
                             new XElement("PresetId", i + 1), new XElement("Name", name), new XElement("CameraId", 1))));
                         break;
                     case "bookings list":

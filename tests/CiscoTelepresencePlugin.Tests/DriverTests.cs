@@ -27,7 +27,8 @@ namespace CiscoTelepresencePlugin.Tests
         [Fact]
         public void HttpV7RunsEveryCommand()
         {
-            using (var codec = new CodecFixture(7))
+            // Its first preset slot holds no preset: the presets after it are still listed.
+            using (var codec = new CodecFixture(7, "secret", "", "Door", "Table", "Whiteboard", "Window", "Ceiling"))
                 RunsEveryCommand(codec, new CiscoHttp7_3("localhost", "admin", "secret", codec.HttpPort), "Call DisconnectAll", "Preset Activate PresetId: 2", 25, 65535, 5);
         }
 
@@ -46,15 +47,21 @@ namespace CiscoTelepresencePlugin.Tests
         }
 
         [Fact]
-        public void WrongCredentialsReachNoCommand()
+        public void WrongCredentialsReachNoCommandAndMakeNoCall()
         {
             using (var codec = new CodecFixture(9, "another"))
             {
-                var devices = new ICiscoTelepresenceDevice[] { new CiscoTelnet9("localhost", "admin", "secret", codec.TelnetPort), new CiscoHttp9_1("localhost", "admin", "secret", codec.HttpPort) };
+                var devices = new ICiscoTelepresenceDevice[] { new CiscoTelnet9("localhost", "admin", "secret", codec.TelnetPort),
+                    new CiscoHttp9_1("localhost", "admin", "secret", codec.HttpPort), new CiscoHttp7_3("localhost", "admin", "secret", codec.HttpPort) };
                 foreach (var device in devices)
                 {
                     Assert.Equal(0, device.GetMeetings().Count);
                     device.VolumeUp();
+                    bool dialed = false;
+                    device.CommandComplete += (sender, e) => dialed |= ((CommandEventArgs)e).Data == "DialNumber";
+                    device.DialNumber("5551234");
+                    CodecFixture.WaitFor(() => dialed, "the dial to end");
+                    Assert.False(device.InCall);
                 }
                 Thread.Sleep(500);
                 Assert.Empty(codec.Codec.Received);
@@ -64,11 +71,22 @@ namespace CiscoTelepresencePlugin.Tests
         }
 
         [Fact]
-        public void UnreachableCodecYieldsNoMeetings()
+        public void UnreachableCodecYieldsNoMeetingsOrPresetsAndMovesNoCamera()
         {
             int port = CodecFixture.FreePort();
             Assert.Equal(0, new CiscoTelnet7("localhost", "admin", "secret", port).GetMeetings().Count);
-            Assert.Equal(0, new CiscoHttp7_3("localhost", "admin", "secret", port).GetMeetings().Count);
+            foreach (var device in new ICiscoTelepresenceDevice[] { new CiscoHttp7_3("localhost", "admin", "secret", port), new CiscoHttp9_1("localhost", "admin", "secret", port) })
+            {
+                Assert.Equal(0, device.GetMeetings().Count);
+                bool completed = false;
+                device.CommandComplete += (sender, e) => completed = true;
+                Assert.Empty(device.GetPresets());
+                Assert.True(completed);
+                device.MoveCameraUp();
+                device.MoveCameraDown();
+                device.MoveCameraLeft();
+                device.MoveCameraRight();
+            }
         }
 
         [Fact]
@@ -121,7 +139,10 @@ namespace CiscoTelepresencePlugin.Tests
             device.MoveCameraUp();
             CodecFixture.WaitFor(() => codec.Codec.Tilt == 500 + step, "the tilt step");
 
+            // A poll's clone that disconnects leaves this device's requests alone.
+            var clone = device.Clone();
             device.VolumeUp();
+            clone.Disconnect();
             CodecFixture.WaitFor(() => codec.Codec.Volume == 50 + volumeSteps, "the volume up");
             device.VolumeDown();
             CodecFixture.WaitFor(() => codec.Codec.Volume == 50, "the volume down");
@@ -143,6 +164,7 @@ namespace CiscoTelepresencePlugin.Tests
             CodecFixture.WaitFor(() => codec.Codec.CallNumber == null, "the hang-up");
             Assert.Equal(1, codec.Count(hangup));
             device.Disconnect();
+            Assert.Equal(4, device.GetMeetings().Count);
         }
     }
 }
