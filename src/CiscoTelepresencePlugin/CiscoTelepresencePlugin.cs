@@ -156,12 +156,12 @@ namespace CiscoTelepresencePlugin
             {
                  Log("Unable to get settings due to exception: ", ex);
                  run = false;
+                 return;
             }
 
             Log("CTPPLUGIN:  Settings Loaded;  Loading Device...");
 
-            // If settings failed to load above, settings is null here and this line throws out of
-            // Load; the catch above only marks run as false and does not return.
+            // Load returned above when the settings failed to load, so settings is set here.
             switch (settings.Protocol.ToUpper())
             {
                 // Plain "TELNET" is treated the same as "TELNETV7FW", so older configs keep
@@ -250,9 +250,11 @@ namespace CiscoTelepresencePlugin
             try
             {
                 // The setting is in seconds. A bad value falls back to 30, and the next line
-                // scales it, so "45" becomes 45000 ms. Zero or a negative value makes the Timer
-                // constructor throw.
+                // scales it, so "45" becomes 45000 ms. Zero or a negative value is bad too: the
+                // Timer constructor would throw.
                 intervalMs = Convert.ToInt32(settings.NewMeetingCheckInterval);
+                if (intervalMs <= 0)
+                    throw new ArgumentOutOfRangeException("NewMeetingCheckInterval");
             }
             catch {
                 Log("NewMeetingCheckInterval was in the wrong format, expecting an integer (" + settings.NewMeetingCheckInterval + ")");
@@ -673,7 +675,7 @@ namespace CiscoTelepresencePlugin
 
             // The call is hung up only when the last user leaves and AutoDisconnect is enabled;
             // CurrentUsers is expected to already exclude the leaving user.
-            if (!e.CurrentUsers.Any() && settings.AutoDisconnect)
+            if (!e.CurrentUsers.Any() && settings != null && settings.AutoDisconnect)
             {
                 try { device.Hangup(); }
                 catch(Exception ex)

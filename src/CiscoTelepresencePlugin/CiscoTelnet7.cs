@@ -624,7 +624,7 @@ namespace CiscoTelepresencePlugin
 
                         LogMsg("Groups: " + matchRes.Groups.Count);
 
-                        if (matchRes.Groups.Count == 7)
+                        if (matchRes.Success)
                         {
                             CTPMeetings.Meeting newMeeting = new CTPMeetings.Meeting();
 
@@ -638,7 +638,7 @@ namespace CiscoTelepresencePlugin
                             if (newMeeting.Title == string.Empty)
                             {
                                 Match organizerMatch = Regex.Match(txt, bookingIndex + @" Organizer Email:\s*""(.*)""");
-                                if (organizerMatch.Groups.Count == 2)
+                                if (organizerMatch.Success)
                                 {
                                     newMeeting.Title = organizerMatch.Groups[1].Value.Trim();
                                 }
@@ -775,10 +775,10 @@ namespace CiscoTelepresencePlugin
                 Match res;
                 try
                 {
-                    // The first space-prefixed number is taken as pan, followed by Tilt and Zoom.
-                    // Groups 2 and 4 capture whitespace, which is why groups 1, 3 and 5 are read
-                    // below.
-                    res = Regex.Match(telnetClient.Read(), @" ([0-9]+)(\s+).+ Tilt: ([0-9]+)(\s+).+ Zoom: ([0-9]+)");
+                    // The first space-prefixed number, which may be negative, is taken as pan,
+                    // followed by Tilt and Zoom. Groups 2 and 4 capture whitespace, which is why
+                    // groups 1, 3 and 5 are read below.
+                    res = Regex.Match(telnetClient.Read(), @" (-?[0-9]+)(\s+).+ Tilt: (-?[0-9]+)(\s+).+ Zoom: (-?[0-9]+)");
                 }
                 catch (Exception ex)
                 {

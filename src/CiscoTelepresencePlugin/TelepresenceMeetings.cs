@@ -91,9 +91,8 @@ namespace CiscoTelepresencePlugin
         {
             TelepresenceMeetings ctpm = new TelepresenceMeetings();
             ctpm.Load(xml);
-            // If Load failed, Bookings is null and this loop throws; a successful parse with no
-            // Booking elements is expected to leave Booking null as well.
-            for (int i = 0; i < ctpm.MeetingList.Bookings.Booking.Count; i++)
+            // If Load failed, Bookings is null and the list stays empty.
+            for (int i = 0; i < (ctpm.MeetingList.Bookings?.Booking?.Count ?? 0); i++)
             {
                 Meeting m = new Meeting();
                 var cb = ctpm.MeetingList.Bookings.Booking[i];
@@ -109,10 +108,10 @@ namespace CiscoTelepresencePlugin
                     // End buffer is always zero for parsed meetings, so isJoinable never extends
                     // past EndTime.
                     m.EndTimeBuffer = 0;
-                    if (cb.DialInfo.Calls != null)
+                    if (cb.DialInfo?.Calls?.Length > 0)
                     {
-                        // Only the first call's number is used as the dial string; an empty Calls
-                        // array would throw here.
+                        // Only the first call's number is used as the dial string; a booking with
+                        // no call is listed without one.
                         m.DialInfo = cb.DialInfo.Calls[0].Number;
 
                     }
@@ -160,7 +159,7 @@ namespace CiscoTelepresencePlugin
         {
             try
             {
-                using (var stream = new System.IO.MemoryStream(Encoding.ASCII.GetBytes(xml)))
+                using (var stream = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(xml)))
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlDoc));
                     var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };

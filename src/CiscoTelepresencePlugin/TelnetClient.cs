@@ -277,9 +277,9 @@ namespace CiscoTelepresencePlugin
                             }
                             else if (verb == (int)TelnetFlags.IAC)
                             {
-                                // A doubled IAC is an escaped 255 data byte; Append(int) adds the
-                                // digits "255", not the byte.
-                                sb.Append(verb);
+                                // A doubled IAC is an escaped 255 data byte, added as that one
+                                // character like any other byte.
+                                sb.Append((char)verb);
                             }
                         }
                     }

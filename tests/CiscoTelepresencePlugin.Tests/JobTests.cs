@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using HubStandIn;
@@ -64,6 +65,22 @@ namespace CiscoTelepresencePlugin.Tests
                 Assert.False(run.Logged("Timers Set Up"));
                 Assert.Empty(run.Codec.Codec.Received);
             }
+        }
+
+        [Fact]
+        public void StartStaysIdleWhenTheSettingsCannotBeMade()
+        {
+            // Loaded from its bytes, as some hosts load plugins, it has no folder for its settings file.
+            var plugin = (Intel.CFC.Plugin.CFCPlugin)Activator.CreateInstance(Assembly.Load(File.ReadAllBytes(typeof(Buttons).Assembly.Location))
+                .GetType("CiscoTelepresencePlugin.CiscoTelepresencePlugin"));
+            var log = new List<string>();
+            plugin.MessageLogged += (message, e) => log.Add(message);
+            var hub = new Hub(plugin);
+            plugin.Load();
+            Assert.Contains(log, l => l.Contains("Unable to get settings"));
+            hub.Connect("ann");
+            hub.Disconnect("ann");
+            plugin.UnLoad();
         }
 
         [Theory]
@@ -167,10 +184,13 @@ namespace CiscoTelepresencePlugin.Tests
                 run.Hub.Press("ann", 14);
                 var screen = run.Hub.Screen("ann");
                 Assert.Equal(new[] { "Preset 1:\nDoor", "Preset 2:\nTable", "Preset 3:\nWhiteboard", "Preset 4:\nWindow" }, new[] { 3, 7, 11, 15 }.Select(i => screen.UIElements[i].Text));
+                // The position is read from the codec, below zero too.
+                run.Codec.Codec.Pan = -700;
+                run.Codec.Codec.Tilt = -500;
                 run.Hub.Press("ann", 1);
-                CodecFixture.WaitFor(() => run.Codec.Codec.Tilt == 800, "the camera up");
+                CodecFixture.WaitFor(() => run.Codec.Codec.Tilt == -200, "the camera up");
                 run.Hub.Press("ann", 4);
-                CodecFixture.WaitFor(() => run.Codec.Codec.Pan == 700, "the camera left");
+                CodecFixture.WaitFor(() => run.Codec.Codec.Pan == -1000, "the camera left");
                 run.Hub.Press("ann", 7);
                 CodecFixture.WaitFor(() => run.Codec.Codec.LastPreset == 2, "preset 2");
                 run.Hub.Press("ann", 12);

@@ -32,6 +32,19 @@ namespace CiscoTelepresencePlugin.Tests
         }
 
         [Fact]
+        public void MeetingsKeepAnyTitleListBookingsWithoutCallsAndAreNoneForAFeedWithoutBookings()
+        {
+            DateTime now = DateTime.UtcNow;
+            Func<string, string> booking = id => Booking(id, "OK", now.AddMinutes(-5), now.AddMinutes(30));
+            var meetings = new CTPMeetings("<XmlDoc><Bookings>" + booking("Café").Replace("<Calls><Call><Number>Café</Number></Call></Calls>", "<Calls/>")
+                + booking("no dial info").Replace("<DialInfo><Calls><Call><Number>no dial info</Number></Call></Calls></DialInfo>", "") + booking("with a call") + "</Bookings></XmlDoc>").Meetings;
+            Assert.Equal(new[] { "Café", "no dial info", "with a call" }, meetings.Select(m => m.Title));
+            Assert.Equal(new[] { null, null, "with a call" }, meetings.Select(m => m.DialInfo));
+            Assert.Empty(new CTPMeetings("<XmlDoc></XmlDoc>").Meetings);
+            Assert.Empty(new CTPMeetings("not XML").Meetings);
+        }
+
+        [Fact]
         public void MeetingIsJoinableFromItsStartBufferUntilItEndsWhenThereIsANumber()
         {
             DateTime now = DateTime.Now;
