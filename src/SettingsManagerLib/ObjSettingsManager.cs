@@ -207,7 +207,7 @@ namespace SettingsManagerLib
             try{
                 store.WriteSettings(_configString, settingsObject, _settingsType);
             }
-            catch{}
+            catch (Exception e) { Console.WriteLine(e.Message); }
         }
 
         private void Write(object obj)
@@ -220,7 +220,7 @@ namespace SettingsManagerLib
                     _written = File.ReadAllText(_configString);
                 }
             }
-            catch { }
+            catch (Exception e) { Console.WriteLine(e.Message); }
         }
 
         // The text last written or read, which Watcher_Changed does not read again.

@@ -74,7 +74,11 @@ namespace SettingsManagerLib
                     // Save the XML file containing the comments
                     File.WriteAllText(ConfigFile, newXmlContents);
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    // Passed on, so the caller knows the settings were not saved.
+                    throw new IOException("Unable to save the settings to " + ConfigFile + ": " + e.Message, e);
+                }
             }
         }
 

@@ -4,12 +4,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using SettingsManagerLib;
 using Xunit;
 
 namespace CiscoTelepresencePlugin.Tests
 {
     /// <summary>
-    /// The rules under the meetings and HTTPS jobs that need no codec.
+    /// The rules under the meetings, HTTPS and settings jobs that need no codec.
     /// </summary>
     public class RulesTests
     {
@@ -67,6 +68,14 @@ namespace CiscoTelepresencePlugin.Tests
             Assert.True(validation.CertValidationHandler(WebRequest.Create("https://codec.example/"), certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
             Assert.False(validation.CertValidationHandler(WebRequest.Create("https://other.example/"), certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
             Assert.False(validation.CertValidationHandler(WebRequest.Create("https://codec.example/"), certificate, chain, SslPolicyErrors.RemoteCertificateNameMismatch));
+        }
+
+        [Fact]
+        public void SettingsThatCannotBeSavedAreReported()
+        {
+            ISettingsStorage store = new XMLFile();
+            string missingFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Assert.Throws<IOException>(() => store.WriteSettings(Path.Combine(missingFolder, "CiscoTelepresencePluginSettings.xml"), new MySettings(), typeof(MySettings)));
         }
     }
 }
