@@ -649,7 +649,7 @@ namespace CiscoTelepresencePlugin
 			}
 			// Each press moves 300 units. Tilt -2400 becomes -2700 and is then clamped to -2500
 			// below.
-			camState["Tilt"] -= 300;
+			camState["Tilt"] -= Ciscov9Common.PTZ_STEP;
 			// This second fetch only replaces camState when the cache is 10 s old or more.
 			// Otherwise the adjusted value from the line above is kept and sent.
 			GetCameraState();
@@ -682,7 +682,7 @@ namespace CiscoTelepresencePlugin
 			}
 			// Each press moves 300 units. Pan -9900 becomes -10200 and is then clamped to -10000
 			// below.
-			camState["Pan"] -= 300;
+			camState["Pan"] -= Ciscov9Common.PTZ_STEP;
 			GetCameraState();
 			///check to ensure values do not exceed values
 			///can be more strict
@@ -712,7 +712,7 @@ namespace CiscoTelepresencePlugin
 			}
 			// Each press moves 300 units. Pan 9900 becomes 10200 and is then clamped to 10000
 			// below.
-			camState["Pan"] += 300;
+			camState["Pan"] += Ciscov9Common.PTZ_STEP;
 			GetCameraState();
 			///check to ensure values do not exceed values
 			///can be more strict
@@ -742,7 +742,7 @@ namespace CiscoTelepresencePlugin
 			}
 			// Each press moves 300 units. Tilt 2400 becomes 2700 and is then clamped to 2500
 			// below.
-			camState["Tilt"] += 300;
+			camState["Tilt"] += Ciscov9Common.PTZ_STEP;
 			GetCameraState();
 			///check to ensure values do not exceed values
 			///can be more strict
@@ -816,7 +816,7 @@ namespace CiscoTelepresencePlugin
 				return;
 			}
 			///2 steps down and the post to the CTP
-			var content = string.Format(VOLUME_DOWN, 2);
+			var content = string.Format(VOLUME_DOWN, Ciscov9Common.VOLUME_STEP);
 			PostXmlCommand(content, "VolumeDown");
 		}
 
@@ -830,7 +830,7 @@ namespace CiscoTelepresencePlugin
 				return;
 			}
 			///2 steps up and the post to the CTP
-			var content = string.Format(VOLUME_UP, 2);
+			var content = string.Format(VOLUME_UP, Ciscov9Common.VOLUME_STEP);
 			PostXmlCommand(content, "VolumeUp");
 		}
 

@@ -161,7 +161,7 @@ namespace CiscoTelepresencePlugin
             {
                 // DpapiSalt throws EntropyNotAvailableException when its entropy is unavailable.
                 // That exception is swallowed and salt stays null.
-                salt = new DpapiSalt(@"SOFTWARE\Intel\UnitePluginForTelepresence\", "Brackish");
+                salt = new DpapiSalt(GlobalConstants.EntropyRegKey, "Brackish");
             }
             catch (EntropyNotAvailableException) { }
 

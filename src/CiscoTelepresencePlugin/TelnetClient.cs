@@ -174,7 +174,7 @@ namespace CiscoTelepresencePlugin
             return string.Empty;
         }
 
-        public string getTextToPrompt(string prompt, int retries = 20)
+        public string getTextToPrompt(string prompt, int retries = RETRIES)
         {
             string buf = String.Empty;
             for (int cnt = 0; cnt < retries; cnt++)
@@ -189,7 +189,7 @@ namespace CiscoTelepresencePlugin
 
             return buf;
         }
-        public bool findPromptWithRetries(string prompt, int retries = 20)
+        public bool findPromptWithRetries(string prompt, int retries = RETRIES)
         {
             string buf = String.Empty;
             for (int cnt = 0; cnt < retries; cnt++ )

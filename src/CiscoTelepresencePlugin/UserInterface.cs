@@ -127,7 +127,7 @@ namespace CiscoTelepresencePlugin
                     CTPMeetings.Meeting meeting = m.Value;
                     // Meetings that cannot be joined yet get this fixed id and the inactive image,
                     // so pressing them can be told apart from a real join.
-                    Guid id = new Guid("9a394b9b-53ce-4508-0000-999999999998");
+                    Guid id = new Guid(Buttons.NOACTION);
                     byte[] image = Buttons._meetingNotActiveButton.ImageBytes;
                     if (meeting.isJoinable)
                     {
