@@ -403,15 +403,15 @@ namespace CiscoTelepresencePlugin
 				///clear old XML state
 				camState.Clear();
 				///for each XML element with Call State
-				var allPosition = retState.GetElementsByTagName("State");
-				XmlNode nodePosition = allPosition[0];
-				if (nodePosition.HasChildNodes)
+				var allState = retState.GetElementsByTagName("State");
+				XmlNode nodeState = allState[0];
+				if (nodeState.HasChildNodes)
 				{
 					/// get values for how many active calls there are
-					int tAact = Convert.ToInt32(nodePosition["NumberOfActiveCalls"].InnerText);
-					int tAinprogress = Convert.ToInt32(nodePosition["NumberOfInProgressCalls"].InnerText);
+					int numActive = Convert.ToInt32(nodeState["NumberOfActiveCalls"].InnerText);
+					int numInProgress = Convert.ToInt32(nodeState["NumberOfInProgressCalls"].InnerText);
 					///set a software check of call status
-					_inCall = tAact > 0 ? true : tAinprogress > 0 ? true : false;
+					_inCall = numActive > 0 ? true : numInProgress > 0 ? true : false;
 					LogMsg(LOGMSG + "Call state successfully parsed!");
 				}
 				else
