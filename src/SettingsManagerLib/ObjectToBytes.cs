@@ -19,9 +19,8 @@ namespace SettingsManagerLib {
         public static object FromStream(MemoryStream data, Type objType)
         {
             var serializer = new XmlSerializer(objType);
-            var ms = data;
             // Reads from the stream's current position, which must be at the start of the XML.
-            return serializer.Deserialize(ms);
+            return serializer.Deserialize(data);
         }
 
         public static byte[] ToBytes(object o, Type objType)
@@ -33,7 +32,6 @@ namespace SettingsManagerLib {
 
         public static object FromBytes(byte[] data, Type objType)
         {
-            var serializer = new XmlSerializer(objType);
             using (var ms = new MemoryStream(data))
             {
                 return FromStream(ms, objType);

@@ -38,7 +38,7 @@ namespace SettingsManagerLib
                 {
               
                     string contents = String.Empty;
-                    using (MemoryStream ms = (MemoryStream)ObjectToBytes.ToStream(settingsObject, settingsType))
+                    using (MemoryStream ms = ObjectToBytes.ToStream(settingsObject, settingsType))
                     {
                         // The serializer leaves the position at the end; without the rewind the
                         // reader returns an empty string.
@@ -102,7 +102,7 @@ namespace SettingsManagerLib
                         XmlElement xmlElement = (XmlElement)xmlNode;
 
                         // If we have a comment for this node, insert it before the item
-                        string strComment = (string)iMySettingsObject.getComments(xmlElement.Name);
+                        string strComment = iMySettingsObject.getComments(xmlElement.Name);
                         if (!string.IsNullOrEmpty(strComment))
                         {
 
