@@ -216,7 +216,7 @@ namespace CiscoTelepresencePlugin
         private void InitializeClient()
         {
             // Prepare basic authentication credentials.
-            string _credentials = Convert.ToBase64String(ASCIIEncoding.UTF8.GetBytes(string.Format("{0}:{1}", _username, _password)));
+            string _credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Format("{0}:{1}", _username, _password)));
 
             WebRequestHandler httpHandler = new WebRequestHandler();
 
